@@ -76,7 +76,7 @@ public sealed class AuditLogService : IAuditLogService
     {
         // Viewing skips the licence check, so logs stay readable after the trial ends. A denied
         // caller gets an empty list, not an error.
-        var (ok, _) = await _auth.EnsurePermissionAsync(AppPermission.ViewAuditLog, cancellationToken, requireWrite: false);
+        var (ok, _) = await _auth.EnsurePermissionAsync(AppPermission.ViewAuditLogs, cancellationToken, requireWrite: false);
         if (!ok)
         {
             return Array.Empty<AuditLog>();

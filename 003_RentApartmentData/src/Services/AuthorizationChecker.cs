@@ -24,7 +24,7 @@ public sealed class AuthorizationChecker : IAuthorizationChecker
         return user != null && !string.IsNullOrEmpty(user.UserId) && PermissionRules.HasPermission(user.Roles, permission);
     }
 
-    public async Task<(bool Ok, string? Error)> EnsurePermissionAsync(
+    public async Task<(bool Ok, string? Message)> EnsurePermissionAsync(
         AppPermission permission,
         CancellationToken cancellationToken = default,
         bool requireWrite = true)
@@ -57,7 +57,7 @@ public sealed class AuthorizationChecker : IAuthorizationChecker
         return (true, null);
     }
 
-    public async Task<(bool Ok, string? Error)> EnsureAuthenticatedAsync(CancellationToken cancellationToken = default)
+    public async Task<(bool Ok, string? Message)> EnsureAuthenticatedAsync(CancellationToken cancellationToken = default)
     {
         var user = await _currentUser.GetAsync(cancellationToken);
         if (user == null || string.IsNullOrEmpty(user.UserId))
@@ -68,7 +68,7 @@ public sealed class AuthorizationChecker : IAuthorizationChecker
         return (true, null);
     }
 
-    public async Task<(bool Ok, string? Error)> EnsureWriteAllowedAsync(CancellationToken cancellationToken = default)
+    public async Task<(bool Ok, string? Message)> EnsureWriteAllowedAsync(CancellationToken cancellationToken = default)
     {
         var auth = await EnsureAuthenticatedAsync(cancellationToken);
         if (!auth.Ok)

@@ -8,7 +8,7 @@ using RentApartment.Core.Security;
 namespace RentApartment.Data.Services;
 
 /// <summary>
-/// Every write action checks authorisation first, returns an (Ok, Message) pair instead of throwing
+/// Every write action checks authorisation first, returns a (Success, Message) pair instead of throwing
 /// on a rule failure, and writes an audit entry only after a successful save.
 /// </summary>
 public sealed class DailyBookingService : IDailyBookingService
@@ -69,10 +69,10 @@ public sealed class DailyBookingService : IDailyBookingService
             return [];
 
         // Half-open ranges: a stay ending on the day another starts does not clash, e.g. 1–3 and
-        // 3–5 share no night. Only Booked and CheckedIn stays block a room; Cancelled and
+        // 3–5 share no night. Only Reserved and CheckedIn stays block a room; Cancelled and
         // CheckedOut never do.
         var overlapQuery = _db.DailyBookings.AsNoTracking()
-            .Where(b => (b.Status == BookingStatus.Booked || b.Status == BookingStatus.CheckedIn)
+            .Where(b => (b.Status == BookingStatus.Reserved || b.Status == BookingStatus.CheckedIn)
                         && b.CheckInDate < checkOut && checkIn < b.CheckOutDate);
 
         // Lets an edit screen ignore the booking being edited, so it does not report its own dates
@@ -138,7 +138,7 @@ public sealed class DailyBookingService : IDailyBookingService
         return result;
     }
 
-    public async Task<(bool Ok, string? Message)> CreateAsync(DailyBooking booking, CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string? Message)> CreateAsync(DailyBooking booking, CancellationToken cancellationToken = default)
     {
         var auth = await _auth.EnsureWriteAllowedAsync(cancellationToken);
         if (!auth.Ok) return auth;
@@ -162,7 +162,7 @@ public sealed class DailyBookingService : IDailyBookingService
         return (true, null);
     }
 
-    public async Task<(bool Ok, string? Message)> UpdateAsync(DailyBooking booking, CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string? Message)> UpdateAsync(DailyBooking booking, CancellationToken cancellationToken = default)
     {
         var auth = await _auth.EnsureWriteAllowedAsync(cancellationToken);
         if (!auth.Ok) return auth;
@@ -172,8 +172,8 @@ public sealed class DailyBookingService : IDailyBookingService
         if (existing is null)
             return (false, "ไม่พบการจอง");
 
-        // Only Booked stays can be edited; checked-in, checked-out and cancelled ones are fixed.
-        if (existing.Status != BookingStatus.Booked)
+        // Only Reserved stays can be edited; checked-in, checked-out and cancelled ones are fixed.
+        if (existing.Status != BookingStatus.Reserved)
             return (false, "แก้ไขได้เฉพาะการจองที่ยังไม่เช็คอิน");
 
         var validation = await ValidateBookingAsync(booking, excludeId: booking.Id, cancellationToken);
@@ -203,11 +203,11 @@ public sealed class DailyBookingService : IDailyBookingService
         return (true, null);
     }
 
-    public async Task<(bool Ok, string? Message)> CancelAsync(int id, CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string? Message)> CancelAsync(int id, CancellationToken cancellationToken = default)
     {
-        // Cancel and delete need the ManageRooms permission, while the other write actions need
+        // Cancel and delete need the DeleteOrCancel permission, while the other write actions need
         // only general write access.
-        var auth = await _auth.EnsurePermissionAsync(AppPermission.ManageRooms, cancellationToken);
+        var auth = await _auth.EnsurePermissionAsync(AppPermission.DeleteOrCancel, cancellationToken);
         if (!auth.Ok) return auth;
 
         var booking = await _db.DailyBookings.FirstOrDefaultAsync(b => b.Id == id, cancellationToken);
@@ -215,7 +215,7 @@ public sealed class DailyBookingService : IDailyBookingService
             return (false, "ไม่พบการจอง");
 
         // A checked-in stay cannot be cancelled here; it must be checked out instead.
-        if (booking.Status != BookingStatus.Booked)
+        if (booking.Status != BookingStatus.Reserved)
             return (false, "ยกเลิกได้เฉพาะการจองที่ยังไม่เช็คอิน");
 
         booking.Status = BookingStatus.Cancelled;
@@ -228,7 +228,7 @@ public sealed class DailyBookingService : IDailyBookingService
         return (true, null);
     }
 
-    public async Task<(bool Ok, string? Message)> CheckInAsync(int id, CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string? Message)> CheckInAsync(int id, CancellationToken cancellationToken = default)
     {
         var auth = await _auth.EnsureWriteAllowedAsync(cancellationToken);
         if (!auth.Ok) return auth;
@@ -238,7 +238,7 @@ public sealed class DailyBookingService : IDailyBookingService
         if (booking is null)
             return (false, "ไม่พบการจอง");
 
-        if (booking.Status != BookingStatus.Booked)
+        if (booking.Status != BookingStatus.Reserved)
             return (false, "เช็คอินได้เฉพาะสถานะจองแล้ว");
 
         // Room status follows the stay: Occupied on check-in, Cleaning on check-out. Both are
@@ -257,7 +257,7 @@ public sealed class DailyBookingService : IDailyBookingService
         return (true, null);
     }
 
-    public async Task<(bool Ok, string? Message)> CheckOutAsync(int id, CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string? Message)> CheckOutAsync(int id, CancellationToken cancellationToken = default)
     {
         var auth = await _auth.EnsureWriteAllowedAsync(cancellationToken);
         if (!auth.Ok) return auth;
@@ -283,7 +283,7 @@ public sealed class DailyBookingService : IDailyBookingService
         return (true, null);
     }
 
-    public async Task<(bool Ok, string? Message)> MarkPaidAsync(int id, CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string? Message)> MarkPaidAsync(int id, CancellationToken cancellationToken = default)
     {
         var auth = await _auth.EnsureWriteAllowedAsync(cancellationToken);
         if (!auth.Ok) return auth;
@@ -292,7 +292,7 @@ public sealed class DailyBookingService : IDailyBookingService
         if (booking is null)
             return (false, "ไม่พบการจอง");
 
-        // Payment can be recorded for Booked, CheckedIn or CheckedOut stays, but only once; PaidAt
+        // Payment can be recorded for Reserved, CheckedIn or CheckedOut stays, but only once; PaidAt
         // is stored in UTC.
         if (booking.Status == BookingStatus.Cancelled)
             return (false, "การจองถูกยกเลิกแล้ว");
@@ -310,9 +310,9 @@ public sealed class DailyBookingService : IDailyBookingService
         return (true, null);
     }
 
-    public async Task<(bool Ok, string? Message)> DeleteAsync(int id, CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string? Message)> DeleteAsync(int id, CancellationToken cancellationToken = default)
     {
-        var auth = await _auth.EnsurePermissionAsync(AppPermission.ManageRooms, cancellationToken);
+        var auth = await _auth.EnsurePermissionAsync(AppPermission.DeleteOrCancel, cancellationToken);
         if (!auth.Ok) return auth;
 
         var booking = await _db.DailyBookings.FirstOrDefaultAsync(b => b.Id == id, cancellationToken);
@@ -386,7 +386,7 @@ public sealed class DailyBookingService : IDailyBookingService
     {
         var query = _db.DailyBookings.Where(b =>
             b.RoomId == roomId
-            && (b.Status == BookingStatus.Booked || b.Status == BookingStatus.CheckedIn)
+            && (b.Status == BookingStatus.Reserved || b.Status == BookingStatus.CheckedIn)
             && b.CheckInDate < checkOut
             && checkIn < b.CheckOutDate);
 

@@ -34,19 +34,19 @@ public sealed class DashboardService : IDashboardService
             .CountAsync(b => b.CheckOutDate == today && b.Status != BookingStatus.Cancelled, cancellationToken);
 
         var activeContracts = await _db.MonthlyContracts.AsNoTracking()
-            .CountAsync(c => c.Status == MonthlyContractStatus.Active, cancellationToken);
+            .CountAsync(c => c.Status == ContractStatus.Active, cancellationToken);
 
         // Grouping on a constant puts every pending bill into one group so count and sum come back
         // in a single row; with no pending bills there is no group and the result is null, which
         // the summary maps to zero.
         var pendingAgg = await _db.MonthlyBills.AsNoTracking()
-            .Where(b => b.Status == MonthlyBillStatus.Pending)
+            .Where(b => b.Status == BillStatus.Pending)
             .GroupBy(_ => 1)
             .Select(g => new { Count = g.Count(), Amount = g.Sum(b => b.TotalAmount) })
             .FirstOrDefaultAsync(cancellationToken);
 
         var monthlyPaid = await _db.MonthlyBills.AsNoTracking()
-            .Where(b => b.Status == MonthlyBillStatus.Paid && b.BillingYear == year && b.BillingMonth == month)
+            .Where(b => b.Status == BillStatus.Paid && b.BillingYear == year && b.BillingMonth == month)
             .SumAsync(b => b.TotalAmount, cancellationToken);
 
         // Daily revenue is bounded by payment time in the current local month, while monthly-bill
@@ -174,7 +174,7 @@ public sealed class DashboardService : IDashboardService
         // All paid bills are loaded and the month range is filtered in memory, because the key is
         // computed by a local method that the query provider is not given to translate.
         var bills = await _db.MonthlyBills.AsNoTracking()
-            .Where(b => b.Status == MonthlyBillStatus.Paid)
+            .Where(b => b.Status == BillStatus.Paid)
             .ToListAsync(cancellationToken);
 
         return bills
@@ -243,7 +243,7 @@ public sealed class DashboardService : IDashboardService
 
         var bills = await _db.MonthlyBills.AsNoTracking()
             .Include(b => b.MonthlyContract).ThenInclude(c => c.Room)
-            .Where(b => b.Status == MonthlyBillStatus.Paid)
+            .Where(b => b.Status == BillStatus.Paid)
             .ToListAsync(cancellationToken);
 
         return bills

@@ -38,7 +38,7 @@ public sealed class LicenseService : ILicenseService
             // A KLV2 key must also name this product; legacy keys carry no product and pass on
             // validity alone.
             if (verification.IsValid &&
-                (verification.Kind != LicenseKind.KlV2 ||
+                (verification.Kind != LicenseKind.SignedV2 ||
                  string.Equals(verification.ProductId, "RentApartment", StringComparison.Ordinal)))
             {
                 return BuildLicensedStatus(verification);
@@ -53,7 +53,7 @@ public sealed class LicenseService : ILicenseService
             await db.SaveChangesAsync(cancellationToken);
         }
 
-        // An unreadable or mismatched stored value makes TryGet fail and falls through to Blocked,
+        // An unreadable or mismatched stored value makes TryGet fail and falls through to Expired,
         // the same as an expired trial.
         if (LegacyLicenseCrypto.TryGetTrialDaysRemaining(
                 settings.TrialStartStored,
@@ -66,7 +66,7 @@ public sealed class LicenseService : ILicenseService
             return new LicenseStatusInfo { Status = LicenseStatus.Trial, DaysLeft = daysLeft };
         }
 
-        return new LicenseStatusInfo { Status = LicenseStatus.Blocked, DaysLeft = 0 };
+        return new LicenseStatusInfo { Status = LicenseStatus.Expired, DaysLeft = 0 };
     }
 
     public Task<string> GetMachineIdAsync(CancellationToken cancellationToken = default)
@@ -86,7 +86,7 @@ public sealed class LicenseService : ILicenseService
         return verification.IsValid;
     }
 
-    public async Task<(bool Success, string? ErrorMessage)> ActivateKeyAsync(string licenseKey, CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string? Message)> ActivateKeyAsync(string licenseKey, CancellationToken cancellationToken = default)
     {
         if (string.IsNullOrWhiteSpace(licenseKey))
             return (false, "กรุณากรอก License Key");
@@ -97,7 +97,7 @@ public sealed class LicenseService : ILicenseService
         if (!verification.IsValid)
             return (false, TranslateError(verification.Message));
 
-        if (verification.Kind == LicenseKind.KlV2 &&
+        if (verification.Kind == LicenseKind.SignedV2 &&
             !string.Equals(verification.ProductId, "RentApartment", StringComparison.Ordinal))
         {
             return (false, "License Key ไม่ใช่ของ RentApartment");
@@ -117,7 +117,7 @@ public sealed class LicenseService : ILicenseService
         return (true, null);
     }
 
-    public async Task<(bool Success, string? ErrorMessage)> StartTrialAsync(CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string? Message)> StartTrialAsync(CancellationToken cancellationToken = default)
     {
         // Refuses when a key verifies, using the same check as IsLicensedAsync, product ID not
         // included.
@@ -153,7 +153,7 @@ public sealed class LicenseService : ILicenseService
             LicenseKind = verification.Kind switch
             {
                 LicenseKind.Legacy => "Legacy",
-                LicenseKind.KlV2 => "KLV2",
+                LicenseKind.SignedV2 => "KLV2",
                 _ => null
             },
             LicenseType = verification.LicenseType,
@@ -161,7 +161,7 @@ public sealed class LicenseService : ILicenseService
         };
 
     private static string NormalizeStoredKey(string licenseKey, LicenseKind kind) =>
-        kind == LicenseKind.KlV2 ? licenseKey : licenseKey.ToUpperInvariant();
+        kind == LicenseKind.SignedV2 ? licenseKey : licenseKey.ToUpperInvariant();
 
     /// <summary>
     /// Maps the verifier's English messages to Thai by exact text, so any change in that wording

@@ -92,19 +92,19 @@ public sealed class MeterReadingService : IMeterReadingService
     }
 
     /// <summary>
-    /// Only rooms in RentalMode None or Contract are offered for readings. SaveAsync checks only
-    /// that the room exists, not its mode.
+    /// Only rooms that take monthly contracts (MonthlyOnly or Both) are offered for readings.
+    /// SaveAsync checks only that the room exists, not its mode.
     /// </summary>
     public async Task<IReadOnlyList<Room>> GetMeterableRoomsAsync(CancellationToken cancellationToken = default) =>
         await _db.Rooms
             .AsNoTracking()
-            .Where(r => r.RentalMode == RoomRentalMode.None || r.RentalMode == RoomRentalMode.Contract)
+            .Where(r => r.RentalMode == RentalMode.MonthlyOnly || r.RentalMode == RentalMode.Both)
             .OrderBy(r => r.Building)
             .ThenBy(r => r.Floor)
             .ThenBy(r => r.RoomNumber)
             .ToListAsync(cancellationToken);
 
-    public async Task<(bool Ok, string? Error)> SaveAsync(
+    public async Task<(bool Success, string? Message)> SaveAsync(
         MeterReading reading,
         CancellationToken cancellationToken = default)
     {
@@ -169,7 +169,7 @@ public sealed class MeterReadingService : IMeterReadingService
         return (true, null);
     }
 
-    public async Task<(bool Ok, string? Error, MeterReading? Reading)> UpsertAsync(
+    public async Task<(bool Success, string? Message, MeterReading? Saved)> UpsertAsync(
         int roomId,
         int year,
         int month,
@@ -292,17 +292,17 @@ public sealed class MeterReadingService : IMeterReadingService
     }
 
     /// <summary>
-    /// Deleting needs the DeleteRecords permission rather than the general write check, and the
-    /// checker is asked to show its UI when access is denied.
+    /// Deleting needs the DeleteOrCancel permission with write access, rather than the general
+    /// write check alone.
     /// </summary>
-    public async Task<(bool Ok, string? Error)> DeleteAsync(
+    public async Task<(bool Success, string? Message)> DeleteAsync(
         int id,
         CancellationToken cancellationToken = default)
     {
         (bool allowed, string? authError) = await _auth.EnsurePermissionAsync(
-            AppPermission.DeleteRecords,
+            AppPermission.DeleteOrCancel,
             cancellationToken,
-            showUiWhenDenied: true);
+            requireWrite: true);
         if (!allowed)
             return (false, authError);
 

@@ -64,12 +64,12 @@ public sealed class MonthlyBillService : IMonthlyBillService
 
     public async Task<IReadOnlyList<MonthlyContract>> GetBillableContractsAsync(CancellationToken cancellationToken = default)
     {
-        // Only contracts in Checkin are offered for billing, which matches the status check in
+        // Only Active contracts are offered for billing, which matches the status check in
         // ValidateBillAsync.
         return await _db.MonthlyContracts
             .AsNoTracking()
             .Include(c => c.Room)
-            .Where(c => c.Status == ContractStatus.Checkin)
+            .Where(c => c.Status == ContractStatus.Active)
             .OrderBy(c => c.Room.RoomNumber)
             .ThenBy(c => c.TenantName)
             .ToListAsync(cancellationToken);
@@ -197,12 +197,12 @@ public sealed class MonthlyBillService : IMonthlyBillService
         };
     }
 
-    public async Task<(bool Success, string? Error)> CreateAsync(MonthlyBill bill, CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string? Message)> CreateAsync(MonthlyBill bill, CancellationToken cancellationToken = default)
     {
         var auth = await _auth.EnsureWriteAllowedAsync(cancellationToken);
-        if (!auth.Allowed)
+        if (!auth.Ok)
         {
-            return (false, auth.Error);
+            return (false, auth.Message);
         }
 
         var validation = await ValidateBillAsync(bill, null, cancellationToken);
@@ -268,12 +268,12 @@ public sealed class MonthlyBillService : IMonthlyBillService
         }
     }
 
-    public async Task<(bool Success, string? Error)> UpdateAsync(MonthlyBill bill, CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string? Message)> UpdateAsync(MonthlyBill bill, CancellationToken cancellationToken = default)
     {
         var auth = await _auth.EnsureWriteAllowedAsync(cancellationToken);
-        if (!auth.Allowed)
+        if (!auth.Ok)
         {
-            return (false, auth.Error);
+            return (false, auth.Message);
         }
 
         var existing = await _db.MonthlyBills.FirstOrDefaultAsync(b => b.Id == bill.Id, cancellationToken);
@@ -311,12 +311,12 @@ public sealed class MonthlyBillService : IMonthlyBillService
         return (true, null);
     }
 
-    public async Task<(bool Success, string? Error)> MarkPaidAsync(int id, CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string? Message)> MarkPaidAsync(int id, CancellationToken cancellationToken = default)
     {
         var auth = await _auth.EnsureWriteAllowedAsync(cancellationToken);
-        if (!auth.Allowed)
+        if (!auth.Ok)
         {
-            return (false, auth.Error);
+            return (false, auth.Message);
         }
 
         var bill = await _db.MonthlyBills.FirstOrDefaultAsync(b => b.Id == id, cancellationToken);
@@ -345,14 +345,14 @@ public sealed class MonthlyBillService : IMonthlyBillService
         return (true, null);
     }
 
-    public async Task<(bool Success, string? Error)> CancelAsync(int id, CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string? Message)> CancelAsync(int id, CancellationToken cancellationToken = default)
     {
-        // Cancel and delete need the OperationDelete permission, which is more than the general
+        // Cancel and delete need the DeleteOrCancel permission, which is more than the general
         // write check used for create, edit and paying.
-        var auth = await _auth.EnsurePermissionAsync(AppPermission.OperationDelete, cancellationToken, true);
-        if (!auth.Allowed)
+        var auth = await _auth.EnsurePermissionAsync(AppPermission.DeleteOrCancel, cancellationToken, true);
+        if (!auth.Ok)
         {
-            return (false, auth.Error);
+            return (false, auth.Message);
         }
 
         var bill = await _db.MonthlyBills.FirstOrDefaultAsync(b => b.Id == id, cancellationToken);
@@ -379,12 +379,12 @@ public sealed class MonthlyBillService : IMonthlyBillService
         return (true, null);
     }
 
-    public async Task<(bool Success, string? Error)> DeleteAsync(int id, CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string? Message)> DeleteAsync(int id, CancellationToken cancellationToken = default)
     {
-        var auth = await _auth.EnsurePermissionAsync(AppPermission.OperationDelete, cancellationToken, true);
-        if (!auth.Allowed)
+        var auth = await _auth.EnsurePermissionAsync(AppPermission.DeleteOrCancel, cancellationToken, true);
+        if (!auth.Ok)
         {
-            return (false, auth.Error);
+            return (false, auth.Message);
         }
 
         var bill = await _db.MonthlyBills.FirstOrDefaultAsync(b => b.Id == id, cancellationToken);
@@ -467,7 +467,7 @@ public sealed class MonthlyBillService : IMonthlyBillService
         }
 
         // The contract is re-read here rather than trusting the caller, so a contract that left
-        // Checkin after the draft was made cannot be billed.
+        // Active after the draft was made cannot be billed.
         var contract = await _db.MonthlyContracts
             .AsNoTracking()
             .FirstOrDefaultAsync(c => c.Id == bill.MonthlyContractId, cancellationToken);
@@ -477,7 +477,7 @@ public sealed class MonthlyBillService : IMonthlyBillService
             return (false, "ไม่พบสัญญา");
         }
 
-        if (contract.Status != ContractStatus.Checkin)
+        if (contract.Status != ContractStatus.Active)
         {
             return (false, "ออกบิลได้เฉพาะสัญญาที่กำลังเช่า");
         }

@@ -53,7 +53,7 @@ public sealed class MonthlyContractService : IMonthlyContractService
         return await _db.Rooms
             .AsNoTracking()
             .Where(r => r.RentalMode == RentalMode.MonthlyOnly
-                || r.RentalMode == RentalMode.DailyAndMonthly)
+                || r.RentalMode == RentalMode.Both)
             .OrderBy(r => r.Building)
             .ThenBy(r => r.Floor)
             .ThenBy(r => r.RoomNumber)
@@ -106,11 +106,11 @@ public sealed class MonthlyContractService : IMonthlyContractService
 
         // The comparisons are strict on both ends, so a booking whose check-out day equals the
         // contract start day does not conflict. Neither does one that checks in on the contract
-        // end day. Only Pending and CheckedIn bookings count.
+        // end day. Only Reserved and CheckedIn bookings count.
         var dailyBookings = await _db.DailyBookings
             .AsNoTracking()
             .Where(b => roomIds.Contains(b.RoomId)
-                && (b.Status == BookingStatus.Pending || b.Status == BookingStatus.CheckedIn)
+                && (b.Status == BookingStatus.Reserved || b.Status == BookingStatus.CheckedIn)
                 && b.CheckInDate < contractEnd
                 && startDate < b.CheckOutDate)
             .Select(b => new
@@ -184,12 +184,12 @@ public sealed class MonthlyContractService : IMonthlyContractService
         }).ToList();
     }
 
-    public async Task<(bool Success, string? Error)> CreateAsync(
+    public async Task<(bool Success, string? Message)> CreateAsync(
         MonthlyContract contract,
         CancellationToken cancellationToken = default)
     {
         var auth = await _auth.EnsureWriteAllowedAsync(cancellationToken);
-        if (!auth.Allowed) return auth;
+        if (!auth.Ok) return auth;
 
         var validation = await ValidateContractAsync(contract, excludeId: null, cancellationToken);
         if (!validation.Success)
@@ -217,12 +217,12 @@ public sealed class MonthlyContractService : IMonthlyContractService
         return (true, null);
     }
 
-    public async Task<(bool Success, string? Error)> UpdateAsync(
+    public async Task<(bool Success, string? Message)> UpdateAsync(
         MonthlyContract contract,
         CancellationToken cancellationToken = default)
     {
         var auth = await _auth.EnsureWriteAllowedAsync(cancellationToken);
-        if (!auth.Allowed) return auth;
+        if (!auth.Ok) return auth;
 
         var existing = await _db.MonthlyContracts
             .Include(c => c.Room)
@@ -286,14 +286,14 @@ public sealed class MonthlyContractService : IMonthlyContractService
         return (true, null);
     }
 
-    public async Task<(bool Success, string? Error)> TerminateAsync(
+    public async Task<(bool Success, string? Message)> TerminateAsync(
         int id,
         CancellationToken cancellationToken = default)
     {
-        // Terminate, End and Delete all require the TerminateContract permission with requireFresh
+        // Terminate, End and Delete all require the DeleteOrCancel permission with requireWrite
         // set. Create and Update need only write access.
-        var auth = await _auth.EnsurePermissionAsync(RentApartment.Core.Enums.AppPermission.TerminateContract, cancellationToken, requireFresh: true);
-        if (!auth.Allowed) return auth;
+        var auth = await _auth.EnsurePermissionAsync(RentApartment.Core.Enums.AppPermission.DeleteOrCancel, cancellationToken, requireWrite: true);
+        if (!auth.Ok) return auth;
 
         var contract = await _db.MonthlyContracts
             .Include(c => c.Room)
@@ -319,7 +319,7 @@ public sealed class MonthlyContractService : IMonthlyContractService
 
         if (contract.Room is not null && contract.Room.Status == RoomStatus.Occupied)
         {
-            contract.Room.Status = RoomStatus.Vacant;
+            contract.Room.Status = RoomStatus.Available;
         }
 
         await _db.SaveChangesAsync(cancellationToken);
@@ -331,12 +331,12 @@ public sealed class MonthlyContractService : IMonthlyContractService
         return (true, null);
     }
 
-    public async Task<(bool Success, string? Error)> EndAsync(
+    public async Task<(bool Success, string? Message)> EndAsync(
         int id,
         CancellationToken cancellationToken = default)
     {
-        var auth = await _auth.EnsurePermissionAsync(RentApartment.Core.Enums.AppPermission.TerminateContract, cancellationToken, requireFresh: true);
-        if (!auth.Allowed) return auth;
+        var auth = await _auth.EnsurePermissionAsync(RentApartment.Core.Enums.AppPermission.DeleteOrCancel, cancellationToken, requireWrite: true);
+        if (!auth.Ok) return auth;
 
         var contract = await _db.MonthlyContracts
             .Include(c => c.Room)
@@ -364,7 +364,7 @@ public sealed class MonthlyContractService : IMonthlyContractService
 
         if (contract.Room is not null && contract.Room.Status == RoomStatus.Occupied)
         {
-            contract.Room.Status = RoomStatus.Vacant;
+            contract.Room.Status = RoomStatus.Available;
         }
 
         await _db.SaveChangesAsync(cancellationToken);
@@ -376,10 +376,10 @@ public sealed class MonthlyContractService : IMonthlyContractService
         return (true, null);
     }
 
-    public async Task<(bool Success, string? Error)> DeleteAsync(int id, CancellationToken cancellationToken = default)
+    public async Task<(bool Success, string? Message)> DeleteAsync(int id, CancellationToken cancellationToken = default)
     {
-        var auth = await _auth.EnsurePermissionAsync(RentApartment.Core.Enums.AppPermission.TerminateContract, cancellationToken, requireFresh: true);
-        if (!auth.Allowed) return auth;
+        var auth = await _auth.EnsurePermissionAsync(RentApartment.Core.Enums.AppPermission.DeleteOrCancel, cancellationToken, requireWrite: true);
+        if (!auth.Ok) return auth;
 
         var contract = await _db.MonthlyContracts.FirstOrDefaultAsync(c => c.Id == id, cancellationToken);
         if (contract is null)
@@ -480,7 +480,7 @@ public sealed class MonthlyContractService : IMonthlyContractService
             return (false, "ไม่พบห้องพัก");
         }
 
-        // Both MonthlyOnly and DailyAndMonthly rooms are accepted. Only DailyOnly rooms are
+        // Both MonthlyOnly and Both rooms are accepted. Only DailyOnly rooms are
         // refused.
         if (room.RentalMode == RentalMode.DailyOnly)
         {
@@ -558,14 +558,14 @@ public sealed class MonthlyContractService : IMonthlyContractService
         return await _db.DailyBookings
             .AsNoTracking()
             .AnyAsync(b => b.RoomId == roomId
-                && (b.Status == BookingStatus.Pending || b.Status == BookingStatus.CheckedIn)
+                && (b.Status == BookingStatus.Reserved || b.Status == BookingStatus.CheckedIn)
                 && b.CheckInDate < contractEnd
                 && startDate < b.CheckOutDate,
                 cancellationToken);
     }
 
     /// <summary>
-    /// Only a room in Occupied status is switched to Vacant. Maintenance and other statuses are
+    /// Only a room in Occupied status is switched to Available. Maintenance and other statuses are
     /// left as they are. Nothing changes while another active contract holds the room.
     /// </summary>
     private async Task ReleaseRoomIfNoActiveContractAsync(
@@ -584,7 +584,7 @@ public sealed class MonthlyContractService : IMonthlyContractService
         var room = await _db.Rooms.FirstOrDefaultAsync(r => r.Id == roomId, cancellationToken);
         if (room is not null && room.Status == RoomStatus.Occupied)
         {
-            room.Status = RoomStatus.Vacant;
+            room.Status = RoomStatus.Available;
         }
     }
 

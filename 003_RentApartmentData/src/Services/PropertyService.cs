@@ -8,7 +8,7 @@ using RentApartment.Core.Security;
 namespace RentApartment.Data.Services;
 
 /// <summary>
-/// Holds the apartment profile and utility rates; writes need the Settings permission and are
+/// Holds the apartment profile and utility rates; writes need the ManageSettings permission and are
 /// recorded in the audit log only after a successful save.
 /// </summary>
 public sealed class PropertyService : IPropertyService
@@ -69,13 +69,13 @@ public sealed class PropertyService : IPropertyService
         return property;
     }
 
-    public async Task<(bool Success, string? ErrorMessage)> UpdateUtilityRatesAsync(
+    public async Task<(bool Success, string? Message)> UpdateUtilityRatesAsync(
         int propertyId,
         decimal waterUnitRate,
         decimal electricUnitRate,
         CancellationToken cancellationToken = default)
     {
-        var (allowed, message) = await _auth.EnsurePermissionAsync(AppPermission.Settings, cancellationToken);
+        var (allowed, message) = await _auth.EnsurePermissionAsync(AppPermission.ManageSettings, cancellationToken);
         if (!allowed)
         {
             return (false, message);
@@ -107,7 +107,7 @@ public sealed class PropertyService : IPropertyService
         return (true, null);
     }
 
-    public async Task<(bool Success, string? ErrorMessage)> UpdateProfileAsync(
+    public async Task<(bool Success, string? Message)> UpdateProfileAsync(
         int propertyId,
         string name,
         string? address,
@@ -117,7 +117,7 @@ public sealed class PropertyService : IPropertyService
         string? billFooterNote,
         CancellationToken cancellationToken = default)
     {
-        var (allowed, message) = await _auth.EnsurePermissionAsync(AppPermission.Settings, cancellationToken);
+        var (allowed, message) = await _auth.EnsurePermissionAsync(AppPermission.ManageSettings, cancellationToken);
         if (!allowed)
         {
             return (false, message);

@@ -6,7 +6,7 @@ using RentApartment.Core.Security;
 namespace RentApartment.Data.Services;
 
 /// <summary>
-/// Room CRUD; create and update require write permission, delete requires the separate Delete
+/// Room CRUD; create and update require write permission, delete requires the separate DeleteOrCancel
 /// permission.
 /// </summary>
 public sealed class RoomService : IRoomService
@@ -41,7 +41,7 @@ public sealed class RoomService : IRoomService
             .FirstOrDefaultAsync(r => r.Id == id, cancellationToken);
     }
 
-    public async Task<(bool Success, string? ErrorMessage)> CreateAsync(
+    public async Task<(bool Success, string? Message)> CreateAsync(
         Room room,
         CancellationToken cancellationToken = default)
     {
@@ -68,7 +68,7 @@ public sealed class RoomService : IRoomService
         return (true, null);
     }
 
-    public async Task<(bool Success, string? ErrorMessage)> UpdateAsync(
+    public async Task<(bool Success, string? Message)> UpdateAsync(
         Room room,
         CancellationToken cancellationToken = default)
     {
@@ -107,11 +107,11 @@ public sealed class RoomService : IRoomService
         return (true, null);
     }
 
-    public async Task<(bool Success, string? ErrorMessage)> DeleteAsync(
+    public async Task<(bool Success, string? Message)> DeleteAsync(
         int id,
         CancellationToken cancellationToken = default)
     {
-        var (allowed, message) = await _auth.EnsurePermissionAsync(AppPermission.Delete, cancellationToken);
+        var (allowed, message) = await _auth.EnsurePermissionAsync(AppPermission.DeleteOrCancel, cancellationToken);
         if (!allowed)
         {
             return (false, message);
@@ -137,7 +137,7 @@ public sealed class RoomService : IRoomService
         int? excludeId,
         CancellationToken cancellationToken)
     {
-        // Comparison runs in SQL Server, so case sensitivity follows the column collation.
+        // Comparison runs in the database, so case sensitivity follows the column collation.
         var query = _db.Rooms.Where(r => r.PropertyId == propertyId && r.RoomNumber == roomNumber);
         if (excludeId.HasValue)
         {

@@ -57,7 +57,7 @@ public sealed class SystemSettingsService : ISystemSettingsService
         return BillPrintSettings.From(settings);
     }
 
-    public async Task<(bool Success, string? ErrorMessage)> UpdateAsync(
+    public async Task<(bool Success, string? Message)> UpdateAsync(
         bool showPrintTimeOnDailyBill,
         bool showPrintTimeOnMonthlyBill,
         bool showIndividualCustomerTaxIdOnBill,
@@ -65,7 +65,7 @@ public sealed class SystemSettingsService : ISystemSettingsService
         int auditLogRetentionDays,
         CancellationToken cancellationToken = default)
     {
-        var (allowed, message) = await _auth.EnsurePermissionAsync(AppPermission.SystemSettings, cancellationToken);
+        var (allowed, message) = await _auth.EnsurePermissionAsync(AppPermission.ManageSystemSettings, cancellationToken);
         if (!allowed)
         {
             return (false, message);
