@@ -61,11 +61,13 @@ public abstract class DatabaseTest : IAsyncLifetime
         services.AddScoped<IPropertyService, PropertyService>();
         services.AddScoped<ISystemSettingsService, SystemSettingsService>();
         services.AddScoped<IRoomService, RoomService>();
+        services.AddScoped<IGuestService, GuestService>();
         services.AddScoped<IDailyBookingService, DailyBookingService>();
         services.AddScoped<IMonthlyContractService, MonthlyContractService>();
         services.AddScoped<IMeterReadingService, MeterReadingService>();
         services.AddScoped<IMonthlyBillService, MonthlyBillService>();
         services.AddScoped<IDashboardService, DashboardService>();
+        services.AddScoped<IUserManagementService, UserManagementService>();
 
         _root = services.BuildServiceProvider();
         _scope = _root.CreateAsyncScope();
@@ -111,6 +113,14 @@ public abstract class DatabaseTest : IAsyncLifetime
         var (success, message) = await Get<IRoomService>().CreateAsync(room);
         Assert.True(success, message);
         return room;
+    }
+
+    protected async Task<Guest> AddGuestAsync(string name = "สมชาย ใจดี", string? phone = "081-234-5678")
+    {
+        var guest = new Guest { GuestType = RentApartment.Core.Enums.GuestType.Individual, FullName = name, Phone = phone };
+        var (success, message) = await Get<IGuestService>().CreateAsync(guest);
+        Assert.True(success, message);
+        return guest;
     }
 
     private sealed class TestHostEnvironment : IHostEnvironment
