@@ -76,7 +76,9 @@ public static class LegacyLicenseCrypto
 
     public static string BuildTrialStoredValue(string machineId, string appSecret)
     {
-        var today = DateTime.Today.ToString("yyyy-MM-dd");
+        // Invariant, so a Thai (Buddhist-era) culture stores the same Gregorian date that
+        // TryGetTrialDaysRemaining parses.
+        var today = DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
         var sig = SignTrialDate(today, machineId, appSecret);
         return today + "|" + sig;
     }

@@ -42,6 +42,24 @@ public sealed class LegacyLicenseCryptoTrialTests
         Assert.Equal(15, daysLeft);
     }
 
+    [Fact]
+    public void BuiltUnderThaiCulture_StillGivesTheTrialLength()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+        try
+        {
+            var stored = LegacyLicenseCrypto.BuildTrialStoredValue(MachineId, Secret);
+
+            Assert.True(LegacyLicenseCrypto.TryGetTrialDaysRemaining(stored, MachineId, Secret, 15, out var daysLeft));
+            Assert.Equal(15, daysLeft);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
     [Theory]
     [InlineData(3, true, 12)]
     [InlineData(15, false, 0)]

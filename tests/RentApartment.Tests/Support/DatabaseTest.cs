@@ -123,6 +123,22 @@ public abstract class DatabaseTest : IAsyncLifetime
         return guest;
     }
 
+    protected async Task<DailyBooking> BookAsync(int roomId, int guestId, DateOnly checkIn, int nights = 2)
+    {
+        var booking = new DailyBooking { RoomId = roomId, GuestId = guestId, GuestName = "", CheckInDate = checkIn, CheckOutDate = checkIn.AddDays(nights) };
+        var (success, message) = await Get<IDailyBookingService>().CreateAsync(booking);
+        Assert.True(success, message);
+        return booking;
+    }
+
+    protected async Task<MonthlyContract> AddContractAsync(int roomId, int guestId, DateOnly start, DateOnly? end = null, decimal rent = 3000m)
+    {
+        var contract = new MonthlyContract { RoomId = roomId, GuestId = guestId, TenantName = "", StartDate = start, EndDate = end, MonthlyRent = rent };
+        var (success, message) = await Get<IMonthlyContractService>().CreateAsync(contract);
+        Assert.True(success, message);
+        return contract;
+    }
+
     private sealed class TestHostEnvironment : IHostEnvironment
     {
         public string EnvironmentName { get; set; } = "Test";
