@@ -77,9 +77,13 @@ var property = await Get<IPropertyService>().EnsureDefaultAsync();
 await Get<ISystemSettingsService>().EnsureDefaultAsync();
 Console.WriteLine($"อพาร์ต: {property.Name}");
 
-// A short walk through the libraries.
-void Step(string name, (bool Success, string Message) result) =>
+// A short walk through the libraries; a step that fails makes the program exit with 1.
+void Step(string name, (bool Success, string Message) result)
+{
     Console.WriteLine($"{name}: {(result.Success ? "สำเร็จ" : "ไม่สำเร็จ")} {result.Message}");
+    if (!result.Success)
+        Environment.ExitCode = 1;
+}
 
 var license = Get<ILicenseService>();
 var status = await license.GetStatusAsync();
