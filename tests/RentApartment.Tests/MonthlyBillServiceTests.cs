@@ -122,6 +122,12 @@ public sealed class MonthlyBillServiceTests : DatabaseTest
         Assert.True((await bills.UpdateAsync(edit)).Success);
         Assert.Equal(3120m, (await bills.GetByIdAsync(bill.Id))!.TotalAmount);
 
+        var cancelled = new MonthlyBill { MonthlyContractId = contract.Id, BillingYear = 2025, BillingMonth = 3, RentAmount = 3000m };
+        Assert.True((await bills.CreateAsync(cancelled)).Success);
+        Assert.True((await bills.CancelAsync(cancelled.Id)).Success);
+        edit.BillingMonth = 3;
+        Assert.Equal((false, "มีบิลเดือนนี้ของสัญญานี้อยู่แล้ว — ตรวจที่รายการบิลหรือเลือกงวดอื่น"), await bills.UpdateAsync(edit));
+
         Assert.True((await bills.MarkPaidAsync(bill.Id)).Success);
         Assert.Equal((false, "แก้ไขได้เฉพาะบิลที่รอชำระ"), await bills.UpdateAsync(edit));
     }

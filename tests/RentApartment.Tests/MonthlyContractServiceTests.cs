@@ -99,4 +99,21 @@ public sealed class MonthlyContractServiceTests : DatabaseTest
         Assert.Empty(await contracts.GetAllAsync());
         Assert.Empty(await Get<IMonthlyBillService>().GetAllAsync());
     }
+
+    [Fact]
+    public async Task TerminateOrEnd_KeepsRoomOccupied_WhileAnotherContractIsActive()
+    {
+        var property = await SeedPropertyAsync();
+        var room = await AddRoomAsync(property.Id, "201");
+        var guest = await AddGuestAsync();
+        var contracts = Get<IMonthlyContractService>();
+        var past = await AddContractAsync(room.Id, guest.Id, Today.AddDays(-60), Today.AddDays(-30));
+        var current = await AddContractAsync(room.Id, guest.Id, Today.AddDays(-5), Today.AddMonths(1));
+        await AddContractAsync(room.Id, guest.Id, Today.AddMonths(1));
+
+        Assert.True((await contracts.EndAsync(past.Id)).Success);
+        Assert.Equal(RoomStatus.Occupied, await RoomStatusAsync(room.Id));
+        Assert.True((await contracts.TerminateAsync(current.Id)).Success);
+        Assert.Equal(RoomStatus.Occupied, await RoomStatusAsync(room.Id));
+    }
 }

@@ -41,8 +41,8 @@ public static class MonthlyBillRules
         }
 
         // When EndDate is null the contract is open-ended and covers every month from its start
-        // onward.
-        if (contract.EndDate.HasValue && contract.EndDate.Value < periodStart)
+        // onward. EndDate is exclusive, so a contract ending on the 1st does not cover that month.
+        if (contract.EndDate.HasValue && contract.EndDate.Value <= periodStart)
         {
             return false;
         }

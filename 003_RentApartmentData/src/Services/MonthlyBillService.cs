@@ -299,7 +299,17 @@ public sealed class MonthlyBillService : IMonthlyBillService
         // Recomputed after copying, because the copied line amounts may have changed and the total
         // is never copied.
         existing.TotalAmount = MonthlyBillRules.CalculateTotal(existing);
-        await _db.SaveChangesAsync(cancellationToken);
+        try
+        {
+            await _db.SaveChangesAsync(cancellationToken);
+        }
+        catch (DbUpdateException ex) when (IsDuplicateBillException(ex))
+        {
+            // A cancelled bill still holds its row for that contract and month. The edit is put
+            // back so the next save in this scope does not try it again.
+            await _db.Entry(existing).ReloadAsync(cancellationToken);
+            return (false, "มีบิลเดือนนี้ของสัญญานี้อยู่แล้ว — ตรวจที่รายการบิลหรือเลือกงวดอื่น");
+        }
 
         await _auditLog.LogOperationAsync(
             "BillUpdate",

@@ -315,9 +315,9 @@ public sealed class MonthlyContractService : IMonthlyContractService
 
         // The Terminated status set above is not saved yet, so the contract is excluded by id
         // rather than relying on its status in the database.
-        await ReleaseRoomIfNoActiveContractAsync(contract.RoomId, contract.Id, cancellationToken);
+        var released = await ReleaseRoomIfNoActiveContractAsync(contract.RoomId, contract.Id, cancellationToken);
 
-        if (contract.Room is not null && contract.Room.Status == RoomStatus.Occupied)
+        if (released && contract.Room is not null && contract.Room.Status == RoomStatus.Occupied)
         {
             contract.Room.Status = RoomStatus.Available;
         }
@@ -360,9 +360,9 @@ public sealed class MonthlyContractService : IMonthlyContractService
             contract.EndDate = DateOnly.FromDateTime(DateTime.Today);
         }
 
-        await ReleaseRoomIfNoActiveContractAsync(contract.RoomId, contract.Id, cancellationToken);
+        var released = await ReleaseRoomIfNoActiveContractAsync(contract.RoomId, contract.Id, cancellationToken);
 
-        if (contract.Room is not null && contract.Room.Status == RoomStatus.Occupied)
+        if (released && contract.Room is not null && contract.Room.Status == RoomStatus.Occupied)
         {
             contract.Room.Status = RoomStatus.Available;
         }
@@ -566,9 +566,10 @@ public sealed class MonthlyContractService : IMonthlyContractService
 
     /// <summary>
     /// Only a room in Occupied status is switched to Available. Maintenance and other statuses are
-    /// left as they are. Nothing changes while another active contract holds the room.
+    /// left as they are. Nothing changes, and false is returned, while another active contract
+    /// holds the room.
     /// </summary>
-    private async Task ReleaseRoomIfNoActiveContractAsync(
+    private async Task<bool> ReleaseRoomIfNoActiveContractAsync(
         int roomId,
         int excludeContractId,
         CancellationToken cancellationToken)
@@ -578,7 +579,7 @@ public sealed class MonthlyContractService : IMonthlyContractService
 
         if (hasOtherActive)
         {
-            return;
+            return false;
         }
 
         var room = await _db.Rooms.FirstOrDefaultAsync(r => r.Id == roomId, cancellationToken);
@@ -586,6 +587,8 @@ public sealed class MonthlyContractService : IMonthlyContractService
         {
             room.Status = RoomStatus.Available;
         }
+
+        return true;
     }
 
     private static string FormatContractRange(DateOnly startDate, DateOnly? endDate)

@@ -88,7 +88,7 @@ public sealed class RoomService : IRoomService
 
         // Excludes the room's own Id so that saving it unchanged does not count as a duplicate of
         // itself.
-        if (await RoomNumberExistsAsync(room.PropertyId, room.RoomNumber, room.Id, cancellationToken))
+        if (await RoomNumberExistsAsync(existing.PropertyId, room.RoomNumber, room.Id, cancellationToken))
         {
             return (false, $"เลขห้อง {room.RoomNumber} มีอยู่แล้ว");
         }

@@ -33,12 +33,14 @@ public sealed class MonthlyBillRulesTests
     [Fact]
     public void Coverage_CountsAnyDayOfTheMonth_AndOpenEndedContracts()
     {
-        var midMonth = Contract(new DateOnly(2024, 3, 20), new DateOnly(2024, 6, 1));
+        var midMonth = Contract(new DateOnly(2024, 3, 20), new DateOnly(2024, 6, 2));
 
         Assert.True(MonthlyBillRules.ContractCoversBillingPeriod(midMonth, 2024, 3));
         Assert.True(MonthlyBillRules.ContractCoversBillingPeriod(midMonth, 2024, 6));
         Assert.False(MonthlyBillRules.ContractCoversBillingPeriod(midMonth, 2024, 2));
         Assert.False(MonthlyBillRules.ContractCoversBillingPeriod(midMonth, 2024, 7));
+        // End dates are exclusive: a contract ending on 1 June last runs on 31 May.
+        Assert.False(MonthlyBillRules.ContractCoversBillingPeriod(Contract(new DateOnly(2024, 3, 20), new DateOnly(2024, 6, 1)), 2024, 6));
         Assert.True(MonthlyBillRules.ContractCoversBillingPeriod(Contract(new DateOnly(2024, 3, 1)), 2030, 1));
         Assert.False(MonthlyBillRules.ContractCoversBillingPeriod(Contract(new DateOnly(2024, 3, 1)), 2024, 13));
     }
