@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using RentApartment.Core.Constants;
 using RentApartment.Core.Enums;
 using RentApartment.Core.Entities;
 using RentApartment.Core.Models;
@@ -155,7 +156,7 @@ public sealed class DailyBookingService : IDailyBookingService
         // Saved before logging so the audit message and entity id carry the generated booking id.
         await _db.SaveChangesAsync(cancellationToken);
         await _auditLog.LogOperationAsync(
-            "BookingCreate",
+            AuditActions.BookingCreate,
             $"จองรายวัน #{booking.Id} — {booking.GuestName}",
             entityType: nameof(DailyBooking),
             entityId: booking.Id.ToString());
@@ -196,7 +197,7 @@ public sealed class DailyBookingService : IDailyBookingService
 
         await _db.SaveChangesAsync(cancellationToken);
         await _auditLog.LogOperationAsync(
-            "BookingUpdate",
+            AuditActions.BookingUpdate,
             $"แก้ไขจอง #{existing.Id} — {existing.GuestName}",
             entityType: nameof(DailyBooking),
             entityId: existing.Id.ToString());
@@ -221,7 +222,7 @@ public sealed class DailyBookingService : IDailyBookingService
         booking.Status = BookingStatus.Cancelled;
         await _db.SaveChangesAsync(cancellationToken);
         await _auditLog.LogOperationAsync(
-            "BookingCancel",
+            AuditActions.BookingCancel,
             $"ยกเลิกจอง #{booking.Id} — {booking.GuestName}",
             entityType: nameof(DailyBooking),
             entityId: booking.Id.ToString());
@@ -250,7 +251,7 @@ public sealed class DailyBookingService : IDailyBookingService
 
         await _db.SaveChangesAsync(cancellationToken);
         await _auditLog.LogOperationAsync(
-            "BookingCheckIn",
+            AuditActions.BookingCheckIn,
             $"เช็คอิน #{booking.Id} ห้อง {booking.Room?.RoomNumber} — {booking.GuestName}",
             entityType: nameof(DailyBooking),
             entityId: booking.Id.ToString());
@@ -276,7 +277,7 @@ public sealed class DailyBookingService : IDailyBookingService
 
         await _db.SaveChangesAsync(cancellationToken);
         await _auditLog.LogOperationAsync(
-            "BookingCheckOut",
+            AuditActions.BookingCheckOut,
             $"เช็คเอาต์ #{booking.Id} ห้อง {booking.Room?.RoomNumber} — {booking.GuestName}",
             entityType: nameof(DailyBooking),
             entityId: booking.Id.ToString());
@@ -303,7 +304,7 @@ public sealed class DailyBookingService : IDailyBookingService
         booking.PaidAt = DateTime.UtcNow;
         await _db.SaveChangesAsync(cancellationToken);
         await _auditLog.LogOperationAsync(
-            "BookingMarkPaid",
+            AuditActions.BookingMarkPaid,
             $"บันทึกชำระจอง #{booking.Id} — {booking.GuestName}",
             entityType: nameof(DailyBooking),
             entityId: booking.Id.ToString());
@@ -328,7 +329,7 @@ public sealed class DailyBookingService : IDailyBookingService
         await _db.SaveChangesAsync(cancellationToken);
         // The log is written after the row is removed, using values still held in memory.
         await _auditLog.LogOperationAsync(
-            "BookingDelete",
+            AuditActions.BookingDelete,
             $"ลบจอง #{booking.Id} — {booking.GuestName}",
             entityType: nameof(DailyBooking),
             entityId: booking.Id.ToString());

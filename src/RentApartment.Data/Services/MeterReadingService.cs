@@ -22,17 +22,17 @@ public sealed class MeterReadingService : IMeterReadingService
         MeterListFilter? filter = null,
         CancellationToken cancellationToken = default)
     {
-        IQueryable<MeterReading> q = _db.MeterReadings
+        IQueryable<MeterReading> query = _db.MeterReadings
             .AsNoTracking()
             .Include(m => m.Room);
 
         if (filter?.ReadingYear is { } year)
-            q = q.Where(m => m.ReadingYear == year);
+            query = query.Where(m => m.ReadingYear == year);
         if (filter?.ReadingMonth is { } month)
-            q = q.Where(m => m.ReadingMonth == month);
+            query = query.Where(m => m.ReadingMonth == month);
 
         // Results are ordered newest period first, then by room number within each period.
-        return await q
+        return await query
             .OrderByDescending(m => m.ReadingYear)
             .ThenByDescending(m => m.ReadingMonth)
             .ThenBy(m => m.Room.RoomNumber)

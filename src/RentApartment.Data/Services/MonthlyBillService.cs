@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using RentApartment.Core.Constants;
 using RentApartment.Core.Entities;
 using RentApartment.Core.Enums;
 using RentApartment.Core.Models;
@@ -254,7 +255,7 @@ public sealed class MonthlyBillService : IMonthlyBillService
             // The audit write uses CancellationToken.None so a cancellation after the save has
             // committed cannot leave the change unlogged.
             await _auditLog.LogOperationAsync(
-                "BillCreate",
+                AuditActions.BillCreate,
                 $"ออกบิล #{billRef.Id} งวด {billRef.BillingMonth:00}/{billRef.BillingYear}",
                 "MonthlyBill",
                 billRef.Id.ToString(),
@@ -312,7 +313,7 @@ public sealed class MonthlyBillService : IMonthlyBillService
         }
 
         await _auditLog.LogOperationAsync(
-            "BillUpdate",
+            AuditActions.BillUpdate,
             $"แก้ไขบิล #{existing.Id} งวด {existing.BillingMonth:00}/{existing.BillingYear}",
             "MonthlyBill",
             existing.Id.ToString(),
@@ -346,7 +347,7 @@ public sealed class MonthlyBillService : IMonthlyBillService
         await _db.SaveChangesAsync(cancellationToken);
 
         await _auditLog.LogOperationAsync(
-            "BillMarkPaid",
+            AuditActions.BillMarkPaid,
             $"ชำระบิล #{bill.Id} งวด {bill.BillingMonth:00}/{bill.BillingYear}",
             "MonthlyBill",
             bill.Id.ToString(),
@@ -380,7 +381,7 @@ public sealed class MonthlyBillService : IMonthlyBillService
         await _db.SaveChangesAsync(cancellationToken);
 
         await _auditLog.LogOperationAsync(
-            "BillCancel",
+            AuditActions.BillCancel,
             $"ยกเลิกบิล #{bill.Id} งวด {bill.BillingMonth:00}/{bill.BillingYear}",
             "MonthlyBill",
             bill.Id.ToString(),
@@ -418,7 +419,7 @@ public sealed class MonthlyBillService : IMonthlyBillService
         // bill.Id is still readable after Remove and save, because the detached entity keeps its
         // key values.
         await _auditLog.LogOperationAsync(
-            "BillDelete",
+            AuditActions.BillDelete,
             $"ลบบิล #{bill.Id} งวด {bill.BillingMonth:00}/{bill.BillingYear}",
             "MonthlyBill",
             bill.Id.ToString(),

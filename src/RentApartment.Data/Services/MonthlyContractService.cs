@@ -1,8 +1,10 @@
 using Microsoft.EntityFrameworkCore;
+using RentApartment.Core.Constants;
 using RentApartment.Core.Entities;
 using RentApartment.Core.Enums;
 using RentApartment.Core.Models;
 using RentApartment.Core.Rules;
+using RentApartment.Core.Security;
 
 namespace RentApartment.Data.Services;
 
@@ -14,9 +16,9 @@ public sealed class MonthlyContractService : IMonthlyContractService
 {
     private readonly RentApartmentDbContext _db;
     private readonly IAuditLogService _auditLog;
-    private readonly RentApartment.Core.Security.IAuthorizationChecker _auth;
+    private readonly IAuthorizationChecker _auth;
 
-    public MonthlyContractService(RentApartmentDbContext db, IAuditLogService auditLog, RentApartment.Core.Security.IAuthorizationChecker auth)
+    public MonthlyContractService(RentApartmentDbContext db, IAuditLogService auditLog, IAuthorizationChecker auth)
     {
         _db = db;
         _auditLog = auditLog;
@@ -210,7 +212,7 @@ public sealed class MonthlyContractService : IMonthlyContractService
         // only then. If the save throws, nothing is logged.
         await _db.SaveChangesAsync(cancellationToken);
         await _auditLog.LogOperationAsync(
-            "ContractCreate",
+            AuditActions.ContractCreate,
             $"สร้างสัญญา #{contract.Id} — {contract.TenantName}",
             "MonthlyContract",
             contract.Id.ToString());
@@ -279,7 +281,7 @@ public sealed class MonthlyContractService : IMonthlyContractService
 
         await _db.SaveChangesAsync(cancellationToken);
         await _auditLog.LogOperationAsync(
-            "ContractUpdate",
+            AuditActions.ContractUpdate,
             $"แก้ไขสัญญา #{existing.Id} — {existing.TenantName}",
             "MonthlyContract",
             existing.Id.ToString());
@@ -292,7 +294,7 @@ public sealed class MonthlyContractService : IMonthlyContractService
     {
         // Terminate, End and Delete all require the DeleteOrCancel permission with requireWrite
         // set. Create and Update need only write access.
-        var auth = await _auth.EnsurePermissionAsync(RentApartment.Core.Enums.AppPermission.DeleteOrCancel, cancellationToken, requireWrite: true);
+        var auth = await _auth.EnsurePermissionAsync(AppPermission.DeleteOrCancel, cancellationToken, requireWrite: true);
         if (!auth.Ok) return auth;
 
         var contract = await _db.MonthlyContracts
@@ -324,7 +326,7 @@ public sealed class MonthlyContractService : IMonthlyContractService
 
         await _db.SaveChangesAsync(cancellationToken);
         await _auditLog.LogOperationAsync(
-            "ContractTerminate",
+            AuditActions.ContractTerminate,
             $"ยกเลิกสัญญา #{contract.Id} — {contract.TenantName}",
             "MonthlyContract",
             contract.Id.ToString());
@@ -335,7 +337,7 @@ public sealed class MonthlyContractService : IMonthlyContractService
         int id,
         CancellationToken cancellationToken = default)
     {
-        var auth = await _auth.EnsurePermissionAsync(RentApartment.Core.Enums.AppPermission.DeleteOrCancel, cancellationToken, requireWrite: true);
+        var auth = await _auth.EnsurePermissionAsync(AppPermission.DeleteOrCancel, cancellationToken, requireWrite: true);
         if (!auth.Ok) return auth;
 
         var contract = await _db.MonthlyContracts
@@ -369,7 +371,7 @@ public sealed class MonthlyContractService : IMonthlyContractService
 
         await _db.SaveChangesAsync(cancellationToken);
         await _auditLog.LogOperationAsync(
-            "ContractEnd",
+            AuditActions.ContractEnd,
             $"ครบสัญญา #{contract.Id} — {contract.TenantName}",
             "MonthlyContract",
             contract.Id.ToString());
@@ -378,7 +380,7 @@ public sealed class MonthlyContractService : IMonthlyContractService
 
     public async Task<(bool Success, string? Message)> DeleteAsync(int id, CancellationToken cancellationToken = default)
     {
-        var auth = await _auth.EnsurePermissionAsync(RentApartment.Core.Enums.AppPermission.DeleteOrCancel, cancellationToken, requireWrite: true);
+        var auth = await _auth.EnsurePermissionAsync(AppPermission.DeleteOrCancel, cancellationToken, requireWrite: true);
         if (!auth.Ok) return auth;
 
         var contract = await _db.MonthlyContracts.FirstOrDefaultAsync(c => c.Id == id, cancellationToken);
@@ -419,7 +421,7 @@ public sealed class MonthlyContractService : IMonthlyContractService
         _db.MonthlyContracts.Remove(contract);
         await _db.SaveChangesAsync(cancellationToken);
         await _auditLog.LogOperationAsync(
-            "ContractDelete",
+            AuditActions.ContractDelete,
             $"ลบสัญญา #{contract.Id} — {contract.TenantName}",
             "MonthlyContract",
             contract.Id.ToString());

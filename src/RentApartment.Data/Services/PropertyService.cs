@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
+using RentApartment.Core.Constants;
 using RentApartment.Core.Entities;
 using RentApartment.Core.Enums;
 using RentApartment.Core.Options;
@@ -99,7 +100,7 @@ public sealed class PropertyService : IPropertyService
         // The audit entry uses CancellationToken.None so a cancel after the save cannot leave a
         // committed change without its log entry.
         await _auditLog.LogOperationAsync(
-            "PropertyUtilityRatesUpdate",
+            AuditActions.PropertyUtilityRatesUpdate,
             $"แก้ไขอัตราน้ำ/ไฟ (น้ำ {waterUnitRate:N2}, ไฟ {electricUnitRate:N2})",
             "Property",
             propertyId.ToString(),
@@ -146,7 +147,7 @@ public sealed class PropertyService : IPropertyService
 
         await _db.SaveChangesAsync(cancellationToken);
         await _auditLog.LogOperationAsync(
-            "PropertyProfileUpdate",
+            AuditActions.PropertyProfileUpdate,
             $"แก้ไขข้อมูลอพาร์ต: {property.Name}",
             "Property",
             propertyId.ToString(),

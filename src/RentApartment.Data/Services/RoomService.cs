@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using RentApartment.Core.Constants;
 using RentApartment.Core.Entities;
 using RentApartment.Core.Enums;
 using RentApartment.Core.Security;
@@ -64,7 +65,7 @@ public sealed class RoomService : IRoomService
         _db.Rooms.Add(room);
         await _db.SaveChangesAsync(cancellationToken);
         // Room.Id is read after SaveChangesAsync because the database assigns it on insert.
-        await _auditLog.LogOperationAsync("RoomCreate", $"เพิ่มห้อง {room.RoomNumber}", "Room", room.Id.ToString());
+        await _auditLog.LogOperationAsync(AuditActions.RoomCreate, $"เพิ่มห้อง {room.RoomNumber}", "Room", room.Id.ToString());
         return (true, null);
     }
 
@@ -103,7 +104,7 @@ public sealed class RoomService : IRoomService
         existing.Notes = room.Notes;
 
         await _db.SaveChangesAsync(cancellationToken);
-        await _auditLog.LogOperationAsync("RoomUpdate", $"แก้ไขห้อง {existing.RoomNumber}", "Room", existing.Id.ToString());
+        await _auditLog.LogOperationAsync(AuditActions.RoomUpdate, $"แก้ไขห้อง {existing.RoomNumber}", "Room", existing.Id.ToString());
         return (true, null);
     }
 
@@ -127,7 +128,7 @@ public sealed class RoomService : IRoomService
         await _db.SaveChangesAsync(cancellationToken);
         // Number and Id are read from the removed entity, which still holds its values after the
         // delete is saved.
-        await _auditLog.LogOperationAsync("RoomDelete", $"ลบห้อง {existing.RoomNumber}", "Room", existing.Id.ToString());
+        await _auditLog.LogOperationAsync(AuditActions.RoomDelete, $"ลบห้อง {existing.RoomNumber}", "Room", existing.Id.ToString());
         return (true, null);
     }
 

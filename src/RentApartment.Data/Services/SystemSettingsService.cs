@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using RentApartment.Core.Constants;
 using RentApartment.Core.Entities;
 using RentApartment.Core.Enums;
 using RentApartment.Core.Models;
@@ -98,7 +99,7 @@ public sealed class SystemSettingsService : ISystemSettingsService
         await _db.SaveChangesAsync(cancellationToken);
         // Id is non-zero here even on first creation, because the save just above assigned it.
         await _auditLog.LogOperationAsync(
-            "SystemSettingsUpdate",
+            AuditActions.SystemSettingsUpdate,
             "แก้ไขตั้งค่าระบบ (บิล/log)",
             "SystemSettings",
             settings.Id.ToString(),
