@@ -1,4 +1,5 @@
 using RentApartment.Core.Entities;
+using RentApartment.Core.Enums;
 using RentApartment.Core.Rules;
 
 namespace RentApartment.Core.Display;
@@ -11,7 +12,7 @@ public static class DailyBillDisplay
     /// </summary>
     public static string FormatGuestName(DailyBooking booking)
     {
-        if (booking.Guest?.GuestType == Enums.GuestType.Company &&
+        if (booking.Guest?.GuestType == GuestType.Company &&
             !string.IsNullOrWhiteSpace(booking.Guest.ContactPersonName))
             return booking.Guest.ContactPersonName.Trim();
 
@@ -35,7 +36,7 @@ public static class DailyBillDisplay
     /// </summary>
     public static string? FormatCompanyNameForBill(Guest? guest)
     {
-        if (guest?.GuestType != Enums.GuestType.Company)
+        if (guest?.GuestType != GuestType.Company)
             return null;
 
         var displayName = GuestRules.GetDisplayName(guest);
@@ -58,8 +59,8 @@ public static class DailyBillDisplay
     public static string GetPaymentStatus(DailyBooking booking) =>
         booking.PaidAt.HasValue ? "ชำระแล้ว" : "รอชำระ";
 
-    public static bool CanIssueInvoice(Enums.BookingStatus status) =>
-        status != Enums.BookingStatus.Cancelled;
+    public static bool CanIssueInvoice(BookingStatus status) =>
+        status != BookingStatus.Cancelled;
 
     /// <summary>
     /// Always returns exactly one line item, even when the amount is zero.

@@ -3,7 +3,7 @@ using RentApartment.Core.Entities;
 namespace RentApartment.Core.Models;
 
 /// <summary>
-/// Tổng hợp tình trạng sử dụng phòng.
+/// Room occupancy: the overall rate and the room count per status.
 /// </summary>
 public sealed class OccupancySummary
 {
@@ -17,7 +17,7 @@ public sealed class OccupancySummary
 }
 
 /// <summary>
-/// Lịch sử thuê tổng hợp của một khách.
+/// One guest's rental history: daily bookings, contracts and monthly bills, with their totals.
 /// </summary>
 public sealed class GuestHistorySummary
 {
